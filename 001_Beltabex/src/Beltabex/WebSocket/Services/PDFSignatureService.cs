@@ -67,7 +67,7 @@ namespace Beltabex.WebSocket.Services
                 SendMessageToClient(new PdfSignatureResponse
                 {
                     Success             =   true,
-                    Status              =   PdfSignatureResponseStatus.Ok,
+                    Status              =   PdfSignatureResponseStatus.Signed,
                     SignaturesData      =   signatureData
                 });
             }
@@ -98,7 +98,7 @@ namespace Beltabex.WebSocket.Services
                         response.Status     =   PdfSignatureResponseStatus.NoPadConnected;
                         break;
                     default:
-                        response.Status     =   PdfSignatureResponseStatus.Error;
+                        response.Status     =   PdfSignatureResponseStatus.ErrorSigning;
                         break;
                 }
 

@@ -352,21 +352,21 @@ namespace Beltabex.WebSocket.Services
         {
             switch(zucchettiECRType)
             {
-                case     ZucchettiECRType.Casta161SO:
+                case     ZucchettiECRType.XonXoff:
                         return ECRDriver.ECRDriver.ECRType.Casta161SO;
-                case ZucchettiECRType.Casta2805:
+                case ZucchettiECRType.CustomKR:
                         return ECRDriver.ECRDriver.ECRType.Casta2805;
-                case ZucchettiECRType.FP600:
+                case ZucchettiECRType.CustomSR:
                         return ECRDriver.ECRDriver.ECRType.FP600;
-                case ZucchettiECRType.FlowerRCD4:
+                case ZucchettiECRType.EpsonFP:
                         return ECRDriver.ECRDriver.ECRType.FlowerRCD4;
-                case ZucchettiECRType.ModelloGenerico:
+                case ZucchettiECRType.RCHPrintF:
                         return ECRDriver.ECRDriver.ECRType.ModelloGenerico;
-                case ZucchettiECRType.ModelloTest:
+                case ZucchettiECRType.TreiFast_Easy:
                         return ECRDriver.ECRDriver.ECRType.ModelloTest;
-                case ZucchettiECRType.VX675:
+                case ZucchettiECRType.Ditron_WinECRCom:
                         return ECRDriver.ECRDriver.ECRType.VX675;
-                case ZucchettiECRType.VX820:
+                case ZucchettiECRType.AxonFP:
                         return ECRDriver.ECRDriver.ECRType.VX820;
                 default:
                         throw new ArgumentOutOfRangeException(nameof(zucchettiECRType), zucchettiECRType, null);
@@ -377,13 +377,13 @@ namespace Beltabex.WebSocket.Services
         {
             switch (zucchettiECRConnection)
             {
-                case ZucchettiECRConnection.None:
+                case ZucchettiECRConnection.File:
                     return ECRDriver.ECRDriver.ConnectionType.None;
-                case ZucchettiECRConnection.SerialPort:
+                case ZucchettiECRConnection.Serial:
                     return ECRDriver.ECRDriver.ConnectionType.SerialPort;
-                case ZucchettiECRConnection.Socket:
+                case ZucchettiECRConnection.Ethernet:
                     return ECRDriver.ECRDriver.ConnectionType.Socket;
-                case ZucchettiECRConnection.USB:
+                case ZucchettiECRConnection.EthernetUDP:
                     return ECRDriver.ECRDriver.ConnectionType.USB;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(zucchettiECRConnection), zucchettiECRConnection, null);

@@ -1,0 +1,10 @@
+namespace Beltabex.WebSocket.Models
+{
+    public enum SignaturePadResultStatus
+    {
+        Ok,
+        Canceled,
+        NoPadConnected,
+        Error
+    }
+}
