@@ -1,5 +1,6 @@
 using Beltabex.WebSocket;
 using Beltabex.WebSocket.Core;
+using Beltabex.WebSocket.ServiceModel.Responses;
 using Beltabex.WebSocket.Services;
 using Newtonsoft.Json.Linq;
 using System;
@@ -68,7 +69,7 @@ namespace Beltabex.Tests
 
                 var reply = NextReply();
                 Assert.False((bool)reply["Success"]);
-                Assert.Equal(1, (int)reply["Status"]); // PdfSignatureResponseStatus.Canceled
+                Assert.Equal((int)PdfSignatureResponseStatus.Canceled, (int)reply["Status"]);
             }
             finally
             {

@@ -99,6 +99,9 @@ namespace Beltabex.Tests
                         var line = reader.ReadLine();
                         if (answer != null)
                         {
+                            while (!string.IsNullOrEmpty(reader.ReadLine()))
+                            {
+                            }
                             var bytes = Encoding.ASCII.GetBytes(answer);
                             client.GetStream().Write(bytes, 0, bytes.Length);
                         }
