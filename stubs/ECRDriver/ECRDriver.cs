@@ -161,7 +161,7 @@ namespace ECRDriver
                 return Errore(ESITO_LICENZA, LICENCE_ERROR);
             var giornale = Giornale();
             var documenti = DocumentiAperti(giornale);
-            return Esito(Importo(documenti.Sum(d => Numero(d[4]))), Chiusure(giornale) + 1, documenti.Count);
+            return Esito(TotaleGiorno(documenti), Chiusure(giornale) + 1, documenti.Count);
         }
 
         /// <summary>Closes the day: one closure record with the day's documents and total.</summary>
@@ -172,7 +172,7 @@ namespace ECRDriver
             var giornale = Giornale();
             var documenti = DocumentiAperti(giornale);
             int numero = Chiusure(giornale) + 1;
-            var totale = Importo(documenti.Sum(d => Numero(d[4])));
+            var totale = TotaleGiorno(documenti);
             Scrivi($"CHIUSURA\t{numero}\t\t{Adesso()}\t{totale}\t{documenti.Count}");
             return Esito(totale, numero, documenti.Count);
         }
@@ -188,7 +188,7 @@ namespace ECRDriver
                 Esito = ESITO_OK,
                 Matricola = MATRICOLA,
                 IDStato = documenti.Count == 0 ? 0 : 1,
-                Stato = $"Chiusura {Chiusure(giornale) + 1}, {documenti.Count} documenti, totale {Importo(documenti.Sum(d => Numero(d[4])))}",
+                Stato = $"Chiusura {Chiusure(giornale) + 1}, {documenti.Count} documenti, totale {TotaleGiorno(documenti)}",
                 OccupazioneDGFE = giornale.Count,
                 FilesPendenti = Chiusure(giornale)
             };
@@ -266,6 +266,8 @@ namespace ECRDriver
             int ultimaChiusura = giornale.FindLastIndex(r => r[0] == "CHIUSURA");
             return giornale.Skip(ultimaChiusura + 1).Where(r => r[0] == "DOC").ToList();
         }
+
+        private static string TotaleGiorno(List<string[]> documenti) => Importo(documenti.Sum(d => Numero(d[4])));
 
         private void Scrivi(string righe)
         {
