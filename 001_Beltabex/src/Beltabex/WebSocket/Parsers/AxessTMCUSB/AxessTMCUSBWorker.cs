@@ -80,37 +80,44 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
             var serialPort = GetSerialPort();
             if (serialPort != null)
             {
-                this.waiter.Reset();
-                this.sbReceived.Clear();
-                string commandValue = string.Concat(
-                    CMD_LOGIN,
-                    sectorAddress,
-                    sectorPassword,
-                    "\r");
-                serialPort.Write(commandValue);
-                // wait for max 2 same
-                this.waiter.WaitOne(2000);
-
-                // A reply starting with 'L' means the sector login succeeded.
-                if (sbReceived.Length > 0 && sbReceived[0] == 'L')
+                try
                 {
                     this.waiter.Reset();
                     this.sbReceived.Clear();
-                    serialPort.Write(CMD_READ + sectorAddress);
+                    string commandValue = string.Concat(
+                        CMD_LOGIN,
+                        sectorAddress,
+                        sectorPassword,
+                        "\r");
+                    serialPort.Write(commandValue);
                     // wait for max 2 same
                     this.waiter.WaitOne(2000);
 
-                    // Throws if the reply is shorter than the requested range, for example after a
-                    // timeout leaves it empty.
-                    var hexValue = this.sbReceived.ToString().TrimEnd('\r').Substring(2 * offset, 2 * length);
-                    value = HexToBytes(hexValue);
-                    this.sbReceived.Clear();
+                    // A reply starting with 'L' means the sector login succeeded.
+                    if (sbReceived.Length > 0 && sbReceived[0] == 'L')
+                    {
+                        this.isWaitingTessera = false;
+                        this.waiter.Reset();
+                        this.sbReceived.Clear();
+                        serialPort.Write(CMD_READ + sectorAddress);
+                        // wait for max 2 same
+                        this.waiter.WaitOne(2000);
+
+                        // Throws if the reply is shorter than the requested range, for example after a
+                        // timeout leaves it empty.
+                        var hexValue = this.sbReceived.ToString().TrimEnd('\r').Substring(2 * offset, 2 * length);
+                        value = HexToBytes(hexValue);
+                        this.sbReceived.Clear();
+                    }
+                    else
+                    {
+                        value = null;
+                    }
                 }
-                else
+                finally
                 {
-                    value = null;
+                    if (!wasWaitingTessera) serialPort.Close();
                 }
-                if (!wasWaitingTessera) serialPort.Close();
             }
             else
             {
@@ -152,58 +159,66 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
             var serialPort = GetSerialPort();
             if (serialPort != null)
             {
-                this.waiter.Reset();
-                sbReceived = new StringBuilder();
-                string commandValue = string.Concat(
-                    CMD_LOGIN,
-                    sectorAddress,
-                    sectorPassword,
-                    "\r");
-                serialPort.Write(commandValue);
-                // wait for max 2 same
-                this.waiter.WaitOne(2000);
-                if (sbReceived.Length > 0 && sbReceived[0] == 'L')
+                try
                 {
                     this.waiter.Reset();
-                    this.sbReceived.Clear();
-                    var readCommand = CMD_READ + sectorAddress;
-                    serialPort.Write(readCommand);
+                    sbReceived = new StringBuilder();
+                    string commandValue = string.Concat(
+                        CMD_LOGIN,
+                        sectorAddress,
+                        sectorPassword,
+                        "\r");
+                    serialPort.Write(commandValue);
                     // wait for max 2 same
                     this.waiter.WaitOne(2000);
-
-                    var valuesHex = this.sbReceived
-                        .ToString()
-                        .TrimEnd('\r');
-
-                    this.waiter.Reset();
-                    this.sbReceived.Clear();
-
-                    //recupero valori array
-                    var readValues = HexToBytes(valuesHex);
-                    //modifico valori array
-                    for (int i = 0; i < values.Length; i++)
+                    if (sbReceived.Length > 0 && sbReceived[0] == 'L')
                     {
-                        // Throws if values is longer than the sector that was read.
-                        if (values[i].HasValue)
-                            readValues[i] = values[i].Value;
+                        this.isWaitingTessera = false;
+                        this.waiter.Reset();
+                        this.sbReceived.Clear();
+                        var readCommand = CMD_READ + sectorAddress;
+                        serialPort.Write(readCommand);
+                        // wait for max 2 same
+                        this.waiter.WaitOne(2000);
+
+                        var valuesHex = this.sbReceived
+                            .ToString()
+                            .TrimEnd('\r');
+
+                        this.isWaitingTessera = false;
+                        this.waiter.Reset();
+                        this.sbReceived.Clear();
+
+                        //recupero valori array
+                        var readValues = HexToBytes(valuesHex);
+                        //modifico valori array
+                        for (int i = 0; i < values.Length; i++)
+                        {
+                            // Throws if values is longer than the sector that was read.
+                            if (values[i].HasValue)
+                                readValues[i] = values[i].Value;
+                        }
+                        //converto byte[] in string
+                        var concatenatedValues = readValues.Select(b => b.ToString("X2")).Aggregate((s1, s2) => s1 + s2);
+                        var writeCommand = CMD_WRITE + sectorAddress + concatenatedValues;
+                        serialPort.Write(writeCommand);
+                        // wait for max 2 seconds
+                        this.waiter.WaitOne(2000);
+
+                        string writtenValues = this.sbReceived.ToString();
+                        this.sbReceived.Clear();
+                        output = writtenValues.StartsWith(concatenatedValues);
                     }
-                    //converto byte[] in string
-                    var concatenatedValues = readValues.Select(b => b.ToString("X2")).Aggregate((s1, s2) => s1 + s2);
-                    var writeCommand = CMD_WRITE + sectorAddress + concatenatedValues;
-                    serialPort.Write(writeCommand);
-                    // wait for max 2 seconds
-                    this.waiter.WaitOne(2000);
+                    else
+                    {
 
-                    string writtenValues = this.sbReceived.ToString();
-                    this.sbReceived.Clear();
-                    output = writtenValues.StartsWith(concatenatedValues);
+                        output = false;
+                    }
                 }
-                else
+                finally
                 {
-
-                    output = false;
+                    if (!wasWaitingTessera) serialPort.Close();
                 }
-                if (!wasWaitingTessera) serialPort.Close();
             }
             else
             {
@@ -287,6 +302,7 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
             if (!string.IsNullOrEmpty(LastPortName) && CheckPort(LastPortName, false, out SerialPort serialPort))
             {
                 //La porta corrispondeva al servizio del lettore, non chiudo la comunicazione
+                if (wasWaitingTessera) openedSerialPort = serialPort;
                 return serialPort;
             }
             else
@@ -297,6 +313,7 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
                     if (CheckPort(portName, false, out serialPort))
                     {
                         LastPortName = serialPort.PortName; ;
+                        if (wasWaitingTessera) openedSerialPort = serialPort;
                         return serialPort;
                     }
                 }
@@ -407,6 +424,9 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
 
         public void Dispose()
         {
+            // Card-waiting mode ends here, so later commands close the port they open.
+            this.isWaitingTessera = false;
+            this.wasWaitingTessera = false;
             if (null != this.openedSerialPort)
             {
                 // A port that is already closed is kept in the field and not cleared.
