@@ -1,7 +1,8 @@
 // STAND-IN for the signature pad SDK's capture: SigCtl, DynamicCapture and SigObj. Capture
 // answers DynCaptNotLicensed unless a test's own call sets DynamicCapture.Licensed (no licence key
-// is accepted); then it waits for the signer (Signer.cs), who signs or cancels. SigObj holds the
-// strokes drawn and RenderBitmap draws them into a real image.
+// is accepted), and DynCaptPadError while a wizard holds the pad; then it waits for the signer
+// (Signer.cs), who signs or cancels. SigObj holds the strokes drawn and RenderBitmap draws them into
+// a real image.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -28,6 +29,8 @@ namespace Florentis
 		{
 			if (!Licensed)
 				return DynamicCaptureResult.DynCaptNotLicensed;
+			if (WizCtl.Holder != null)
+				return DynamicCaptureResult.DynCaptPadError;
 
 			string action;
 			while ((action = Signer.CaptureAction) == null)
@@ -64,7 +67,7 @@ namespace Florentis
 
 		/// <summary>
 		/// Draws the stroke scaled into the image (a negative size is taken as its absolute value)
-		/// and returns the encoded bytes when RenderEncodeData is set, else writes OutputFilename.
+		/// and returns the encoded bytes when RenderOutputBinary is set, else writes OutputFilename.
 		/// </summary>
 		public object RenderBitmap(string OutputFilename, int DimensionX, int DimensionY, string MimeType, float InkWidth, uint InkColor, uint BackgroundColor, float PaddingX, float PaddingY, RBFlags Flags)
 		{
@@ -82,7 +85,7 @@ namespace Florentis
 				graphics.DrawLines(pen, points);
 				var format = ImageCodecInfo.GetImageEncoders().First(e => e.MimeType == MimeType).FormatID;
 				bitmap.Save(stream, new ImageFormat(format));
-				if ((Flags & RBFlags.RenderEncodeData) != 0)
+				if ((Flags & RBFlags.RenderOutputBinary) != 0)
 					return stream.ToArray();
 				File.WriteAllBytes(OutputFilename, stream.ToArray());
 				return null;

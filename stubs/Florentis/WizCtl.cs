@@ -1,6 +1,7 @@
-// STAND-IN for the signature pad SDK's wizard control and the pad's screen. Display shows the
-// objects added since Reset; the signer (Signer.cs) then ticks the checkboxes and presses the
-// button the signer's first word names, through the registered WizardCallback.
+// STAND-IN for the signature pad SDK's wizard control and the pad's screen. PadConnect holds the
+// pad until PadDisconnect. Display shows the objects added since Reset; the signer (Signer.cs) then
+// ticks the checkboxes and presses the button the signer's first word names, through the
+// registered WizardCallback.
 using stdole;
 using System;
 using System.Collections.Generic;
@@ -20,9 +21,19 @@ namespace Florentis
 
 		public object Licence { get; set; }
 
+		/// <summary>The wizard that holds the pad, if any: a capture can't use the pad meanwhile.</summary>
+		internal static WizCtl Holder;
+
 		public bool PadConnect()
 		{
+			Holder = this;
 			return true;
+		}
+
+		public void PadDisconnect()
+		{
+			if (Holder == this)
+				Holder = null;
 		}
 
 		public void Reset()

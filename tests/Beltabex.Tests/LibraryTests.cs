@@ -2,6 +2,7 @@ using Beltabex.WebSocket;
 using Beltabex.WebSocket.Core;
 using Beltabex.WebSocket.ServiceModel.Responses;
 using Beltabex.WebSocket.Services;
+using Florentis;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -58,9 +59,10 @@ namespace Beltabex.Tests
         }
 
         [Fact]
-        public void CancelOnThePadsConfirmScreenGivesACanceledReply()
+        public void CancelOnThePadsConfirmScreenGivesACanceledReplyAndFreesThePad()
         {
-            Environment.SetEnvironmentVariable("FLORENTIS_SIGNER", "cancel");
+            Environment.SetEnvironmentVariable("FLORENTIS_SIGNER", "cancel sign");
+            DynamicCapture.Licensed = true;
             var request = "{\"EnableConfirm\":true,\"ConfirmText\":\"Accetto\",\"ConfirmLabel_Next\":\"Avanti\",\"ConfirmLabel_Cancel\":\"Annulla\"," +
                 "\"SignatureAreas\":[{\"AreaID\":\"A1\",\"Who\":\"Mario Rossi\",\"Why\":\"Contratto\"}]}";
             try
@@ -70,9 +72,13 @@ namespace Beltabex.Tests
                 var reply = NextReply();
                 Assert.False((bool)reply["Success"]);
                 Assert.Equal((int)PdfSignatureResponseStatus.Canceled, (int)reply["Status"]);
+
+                CreateService("PdfSignature", $"<Request>{SecurityElement.Escape(request.Replace("true", "false"))}</Request>").Run();
+                Assert.Equal((int)PdfSignatureResponseStatus.Signed, (int)NextReply()["Status"]);
             }
             finally
             {
+                DynamicCapture.Licensed = false;
                 Environment.SetEnvironmentVariable("FLORENTIS_SIGNER", null);
             }
         }

@@ -124,8 +124,8 @@ namespace Beltabex.WebSocket.Services
                 }
                 else
                 {
-                    // The pad is cleared on a best-effort basis. A second failure here is
-                    // swallowed so the original exception is still logged and reported.
+                    // The pad is cleared and released on a best-effort basis. A second failure
+                    // here is swallowed so the original exception is still logged and reported.
                     try
                     {
                         if (WacomWiz != null)
@@ -133,6 +133,9 @@ namespace Beltabex.WebSocket.Services
 
                         if (WacomWiz != null)
                             WacomWiz.Display();
+
+                        if (WacomWiz != null)
+                            WacomWiz.PadDisconnect();
                     }
                     catch
                     {
@@ -159,10 +162,11 @@ namespace Beltabex.WebSocket.Services
                     _accepted = type is int && ((int)type == 2);
                     break;
                 case OBJECTID_CANCEL:
-                    // The screen is cleared before the event is raised, so the pad is blank
-                    // whatever the listener does next.
+                    // The screen is cleared and the pad released before the event is raised, so
+                    // the pad is blank and free whatever the listener does next.
                     aWacomWiz.Reset();
                     aWacomWiz.Display();
+                    aWacomWiz.PadDisconnect();
 
                     if (OnCompleted != null)
                         OnCompleted(this, new SignaturePadResult() { Status = SignaturePadResultStatus.Canceled });
@@ -174,6 +178,7 @@ namespace Beltabex.WebSocket.Services
                     {
                         aWacomWiz.Reset();
                         aWacomWiz.Display();
+                        aWacomWiz.PadDisconnect();
 
                         if (OnAccepted != null)
                             OnAccepted(this, new SignaturePadResult() { Status = SignaturePadResultStatus.Ok });
@@ -228,9 +233,9 @@ namespace Beltabex.WebSocket.Services
                         try
                         {
                             // A negative size is passed for both dimensions of the red-on-white
-                            // PNG. The encode flag makes the call return the image bytes instead
-                            // of writing a file.
-                            byte[] str = aSigObj.RenderBitmap(string.Empty, -300, -300, "image/png", 0.5f, 0xFF0000, 0xFFFFFF, 10f, 10f, RBFlags.RenderOutputFilename | RBFlags.RenderColor32BPP | RBFlags.RenderEncodeData) as byte[];
+                            // PNG. The binary output flag makes the call return the image bytes
+                            // instead of writing a file.
+                            byte[] str = aSigObj.RenderBitmap(string.Empty, -300, -300, "image/png", 0.5f, 0xFF0000, 0xFFFFFF, 10f, 10f, RBFlags.RenderOutputBinary | RBFlags.RenderColor32BPP | RBFlags.RenderEncodeData) as byte[];
                             apadResult.Status = SignaturePadResultStatus.Ok;
                             apadResult.ImageData = str;
                         }
