@@ -127,11 +127,13 @@ namespace Beltabex.Tests
             ECRDriver.ECRDriver.Licensed = true;
             try
             {
-                var replies = TestProgram.Exchange("/Utilities", 4,
+                var replies = TestProgram.Exchange("/Utilities", 6,
                     Register(tickets, "StampaScontrino", new { Conto = conto }),
                     Register(tickets, "GetStatoCassa"),
                     Register(tickets, "ChiusuraFiscale"),
-                    Register(tickets, "CreaFileCorrispettivi", new { Corrispettivo = corrispettivo }));
+                    Register(tickets, "CreaFileCorrispettivi", new { Corrispettivo = corrispettivo }),
+                    Register(tickets, "AnnullaScontrinoManuale", new { StringParam1 = "RT1", StringParam2 = "01/12/2026", IntParam1 = 7, IntParam2 = 3, Conto = conto }),
+                    Register(tickets, "StampaGiornaleDiFondo", new { DateParam1 = DateTime.Today, DateParam2 = DateTime.Today }));
 
                 Assert.All(replies, r => Assert.True((bool)r["Success"], r.ToString()));
                 Assert.Equal("6.20", (string)replies[0]["Errori"]["Dati"]);
@@ -143,6 +145,7 @@ namespace Beltabex.Tests
                 var file = XDocument.Load((string)replies[3]["Message"]);
                 Assert.StartsWith(percorso, (string)replies[3]["Message"]);
                 Assert.Equal("1.12", (string)file.Root.Element("Totale").Attribute("Imposta"));
+                Assert.Contains("ANNULLO 3-7 del 01/12/2026", (string)replies[5]["Errori"]["Dati"]);
             }
             finally
             {

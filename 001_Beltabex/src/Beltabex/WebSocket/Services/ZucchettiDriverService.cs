@@ -135,7 +135,7 @@ namespace Beltabex.WebSocket.Services
             }
             else
             {
-                var data     =   _request.StringParam1;
+                var data     =   _request.StringParam2;
                 driverResult =   _driver.AnnullaScontrinoManuale(rt, data, nDocumento, nChiusura, ref contoList); 
             }
           
