@@ -65,9 +65,12 @@ namespace Beltabex.Tests
             var knownCustSupp = _erp.Customers["E1"].Descendants(CustomerNs + "CustSupp").Single().Value;
 
             var reply = TestProgram.Exchange("/MagoInvoice", 1,
-                Command("segreta", Customer("E1", "Rossi Srl") + Customer("E2", "Bianchi") + Invoice("E1") + Invoice("E2"))).Single();
+                Command("segreta", Customer("E1", "Rossi Srl") + Customer("E2", "Bianchi") + Invoice("E9") + Invoice("E1") + Invoice("E2"))).Single();
 
-            Assert.Equal(2, (int)JObject.Parse((string)reply["Message"])["SuccessCount"]);
+            var tally = JObject.Parse((string)reply["Message"]);
+            Assert.Equal(2, (int)tally["SuccessCount"]);
+            Assert.Equal(1, (int)tally["FailCount"]);
+            Assert.Contains("E9", (string)tally["ExceptionLog"].Single());
             Assert.Equal(2, _erp.Customers.Count);
             var known = _erp.Customers["E1"].Descendants(CustomerNs + "CustomersSuppliers").Single();
             Assert.Equal("Rossi Srl", known.Element(CustomerNs + "CompanyName").Value);

@@ -95,16 +95,15 @@ namespace Beltabex.WebSocket.Parsers
                                         .Elements(_customerNs + "CustSupp")
                                         .Single().Value;
                                     // Reached only when the response holds exactly one CustSupp.
-                                    // Otherwise the exception below skips this customer, and its
-                                    // invoices later fail the lookup.
+                                    // Otherwise the exception below logs and skips this customer,
+                                    // and its invoices are counted as failed.
                                     customerInfos.Add(aExternalCode, custSupp);
                                 }
                             }
                             catch (Exception e)
                             {
-                                // Failures for a single customer are only written to the console
-                                // and are not added to ExceptionLog.
-                                Console.WriteLine("Exception occurred: " + e.Message);
+                                // A failure for a single customer is logged, and the export goes on.
+                                output.ExceptionLog.Add("Exception occurred: " + e.Message);
                             }
                         }
                     }
@@ -122,10 +121,15 @@ namespace Beltabex.WebSocket.Parsers
                         var xCustSupp = doc.Descendants(_invoicesNs + "SaleDocument")
                             .Elements(_invoicesNs + "CustSupp")
                             .Single();
-                        // Throws KeyNotFoundException when the customer was not resolved above.
-                        // The outer catch then ends the export, and the remaining invoices are
-                        // neither sent nor counted.
-                        xCustSupp.Value = customerInfos[xCustSupp.Value];//modifica il CustSupp
+                        // An invoice whose customer was not resolved above is counted as failed,
+                        // and the export goes on with the next one.
+                        if (!customerInfos.TryGetValue(xCustSupp.Value, out var custSupp))
+                        {
+                            output.ExceptionLog.Add($"Customer {xCustSupp.Value} not resolved.");
+                            output.FailCount++;
+                            continue;
+                        }
+                        xCustSupp.Value = custSupp;//modifica il CustSupp
                         modifiedClearXml = doc.ToString();
                     }
                     //il CustSupp del documento è pronto
