@@ -69,7 +69,7 @@ namespace Beltabex.WebSocket.WinApp
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BeltabexWebSocket");
             DirectorySecurity ds = Directory.GetAccessControl(folder);
-            FileSystemAccessRule fsar = new FileSystemAccessRule(new NTAccount("Everyone"), FileSystemRights.ReadData | FileSystemRights.WriteData | FileSystemRights.AppendData |
+            FileSystemAccessRule fsar = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.ReadData | FileSystemRights.WriteData | FileSystemRights.AppendData |
                 FileSystemRights.ReadExtendedAttributes | FileSystemRights.WriteExtendedAttributes | FileSystemRights.ExecuteFile |
                 FileSystemRights.ReadAttributes | FileSystemRights.WriteAttributes | FileSystemRights.Delete | FileSystemRights.ReadPermissions |
                 FileSystemRights.Synchronize, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow);
