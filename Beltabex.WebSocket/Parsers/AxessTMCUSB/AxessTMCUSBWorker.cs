@@ -52,7 +52,7 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
                 this.waiter.Reset();
                 this.sbReceived.Clear();
                 serialPort.Write(CMD_TAGNUMBER);
-                // wait for max 2 same
+                // wait for max 2 seconds
                 this.waiter.WaitOne(2000);
 
                 output = this.sbReceived.ToString().TrimEnd('\r');
@@ -90,7 +90,7 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
                         sectorPassword,
                         "\r");
                     serialPort.Write(commandValue);
-                    // wait for max 2 same
+                    // wait for max 2 seconds
                     this.waiter.WaitOne(2000);
 
                     // A reply starting with 'L' means the sector login succeeded.
@@ -100,7 +100,7 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
                         this.waiter.Reset();
                         this.sbReceived.Clear();
                         serialPort.Write(CMD_READ + sectorAddress);
-                        // wait for max 2 same
+                        // wait for max 2 seconds
                         this.waiter.WaitOne(2000);
 
                         // Throws if the reply is shorter than the requested range, for example after a
@@ -130,10 +130,10 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
         {
             // Two hex characters give one byte, and an odd trailing character is dropped. Pairs
             // that fail to parse stay null, so those bytes keep their current value on the card.
-            int valuesLenght = valuesHexString.Length / 2;
-            var values = new Nullable<byte>[valuesLenght];
+            int valuesLength = valuesHexString.Length / 2;
+            var values = new Nullable<byte>[valuesLength];
 
-            for (int i = 0; i < valuesLenght; i++)
+            for (int i = 0; i < valuesLength; i++)
             {
                 if (Int32.TryParse(
                     valuesHexString.Substring(i * 2, 2),
@@ -169,7 +169,7 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
                         sectorPassword,
                         "\r");
                     serialPort.Write(commandValue);
-                    // wait for max 2 same
+                    // wait for max 2 seconds
                     this.waiter.WaitOne(2000);
                     if (sbReceived.Length > 0 && sbReceived[0] == 'L')
                     {
@@ -178,7 +178,7 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
                         this.sbReceived.Clear();
                         var readCommand = CMD_READ + sectorAddress;
                         serialPort.Write(readCommand);
-                        // wait for max 2 same
+                        // wait for max 2 seconds
                         this.waiter.WaitOne(2000);
 
                         var valuesHex = this.sbReceived
@@ -232,9 +232,9 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
         /// </summary>
         private static byte[] HexToBytes(string hexString)
         {
-            int NumberChars = hexString.Length / 2;
-            byte[] bytes = new byte[NumberChars];
-            for (int i = 0; i < NumberChars; i++)
+            int byteCount = hexString.Length / 2;
+            byte[] bytes = new byte[byteCount];
+            for (int i = 0; i < byteCount; i++)
             {
                 if (Int32.TryParse(
                     hexString.Substring(i * 2, 2),
@@ -312,7 +312,7 @@ namespace Beltabex.WebSocket.Parsers.AxessTMCUSB
                 {
                     if (CheckPort(portName, false, out serialPort))
                     {
-                        LastPortName = serialPort.PortName; ;
+                        LastPortName = serialPort.PortName;
                         if (wasWaitingTessera) openedSerialPort = serialPort;
                         return serialPort;
                     }
