@@ -34,8 +34,7 @@ namespace Beltabex.WebSocket
         // Trova il node @nodeName, lo legge come stringa e lo converte nel tipo T
         static T GetWithTryParse<T>(this XmlNode xmlNode, string nodeName, TryParseCallback<T> tryParseCallback)
         {
-            XmlNodeList nodes = null;
-            nodes = xmlNode.SelectNodes(nodeName);
+            XmlNodeList nodes = xmlNode.SelectNodes(nodeName);
             T result;
             if (nodes.Count > 0 && tryParseCallback(nodes[0].InnerText, out result))
                 return result;
