@@ -56,7 +56,7 @@ namespace Beltabex.WebSocket.Parsers
 
                                 // Searches the accounting system for a customer with this external
                                 // code. Only the first returned document is examined.
-                                var downloadDataResult = ws.GetData(_authenticationToken, customerCheckRequest, DateTime.Now, 0, 0, 0, false);
+                                var downloadDataResult = ws.GetData(_authenticationToken, customerCheckRequest, DateTime.Now, 0, MicroareaTBServicesTransactionIdentifier.NoIdentifier, PagingModes.PA_BeginToEnd, false);
                                 string customerResponse = downloadDataResult.FirstOrDefault();
 
                                 using (var xmlReader = new System.IO.StringReader(customerResponse))

@@ -73,10 +73,10 @@ namespace Beltabex.WebSocket.Parsers
                 _webServiceEndPoint = $"{endpoint}/TBServices/TBServices.asmx";
             }
 
-            XmlNodeList customerElements = xmlDocument.SelectNodes("/Command/CompanyName");
+            XmlNodeList companyNameElements = xmlDocument.SelectNodes("/Command/CompanyName");
             string aCompanyName = null;
-            if (customerElements.Count > 0)
-                aCompanyName = customerElements[0].InnerText;
+            if (companyNameElements.Count > 0)
+                aCompanyName = companyNameElements[0].InnerText;
 
             XmlNodeList usernameElements = xmlDocument.SelectNodes("/Command/Username");
             string aUserName = null;
@@ -136,11 +136,11 @@ namespace Beltabex.WebSocket.Parsers
                         DateTime.Now,
                         MicroareaTBServicesTransactionIdentifier.NoIdentifier,
                         false,
-                        out string customerResponse);
+                        out string xmlResult);
 
                     if (outputResult)
-                        return returnResponse ? customerResponse : "OK";
-                    return customerResponse;
+                        return returnResponse ? xmlResult : "OK";
+                    return xmlResult;
                 }
                 catch (Exception e)
                 {
