@@ -170,7 +170,7 @@ namespace Beltabex.WebSocket.Services
             }
             else
             {
-                driverResult =   _driver.ChiusuraFiscale((short)0);
+                driverResult =   _driver.ChiusuraFiscale(0);
             }
 
             return FillResponse(driverResult);
@@ -215,7 +215,7 @@ namespace Beltabex.WebSocket.Services
             }
             else
             {
-                driverResult    =    _driver.LetturaFiscale((short)0);
+                driverResult    =    _driver.LetturaFiscale(0);
             }
         
 
