@@ -89,11 +89,11 @@ namespace Beltabex.WebSocket.Services
                 WacomWiz.AddObject(ObjectType.ObjectCheckbox, OBJECTID_CHECK, "centre", "middle", pdfSignatureRequest.ConfirmText, 2);
                 // Each button is two fifths of the pad width and one third of that tall; for an
                 // 800 wide pad that is 320 by 106.
-                int btnSize = (WacomWiz.PadWidth / 5) * 2;
-                int btnHeight = btnSize / 3;
+                int btnWidth = (WacomWiz.PadWidth / 5) * 2;
+                int btnHeight = btnWidth / 3;
                 ObjectOptions opt = new ObjectOptions();
                 opt.SetProperty("Height", btnHeight);
-                opt.SetProperty("Width", btnSize);
+                opt.SetProperty("Width", btnWidth);
 
                 WacomWiz.Font.Size = 24;
                 WacomWiz.AddObject(ObjectType.ObjectButton, OBJECTID_CANCEL, "left", "bottom", pdfSignatureRequest.ConfirmLabel_Cancel, opt);
@@ -235,9 +235,9 @@ namespace Beltabex.WebSocket.Services
                             // A negative size is passed for both dimensions of the red-on-white
                             // PNG. The binary output flag makes the call return the image bytes
                             // instead of writing a file.
-                            byte[] str = aSigObj.RenderBitmap(string.Empty, -300, -300, "image/png", 0.5f, 0xFF0000, 0xFFFFFF, 10f, 10f, RBFlags.RenderOutputBinary | RBFlags.RenderColor32BPP | RBFlags.RenderEncodeData) as byte[];
+                            byte[] imageData = aSigObj.RenderBitmap(string.Empty, -300, -300, "image/png", 0.5f, 0xFF0000, 0xFFFFFF, 10f, 10f, RBFlags.RenderOutputBinary | RBFlags.RenderColor32BPP | RBFlags.RenderEncodeData) as byte[];
                             apadResult.Status = SignaturePadResultStatus.Ok;
-                            apadResult.ImageData = str;
+                            apadResult.ImageData = imageData;
                         }
                         catch
                         {
